@@ -254,6 +254,27 @@ namespace SLLogger
     }
     
     /// <summary>
+    /// _DSLLoggerEvents_Event Interface: the control's events, hooked up through
+    /// _DSLLoggerEvents_EventProvider
+    /// </summary>
+    [ComEventInterface(typeof(_DSLLoggerEvents), typeof(_DSLLoggerEvents_EventProvider))]
+    [ComVisible(false)]
+    public interface _DSLLoggerEvents_Event
+    {
+        event _DSLLoggerEvents_OnNotifyEventHandler OnNotify;
+    }
+
+    /// <summary>
+    /// SLLogger: the coclass interface; new SLLogger() creates SLLoggerClass
+    /// </summary>
+    [Guid("86DBFAD9-8F7A-4A9E-A58F-C1FD47C7D1C0")]
+    [CoClass(typeof(SLLoggerClass))]
+    [ComImport()]
+    public interface SLLogger : _DSLLogger, _DSLLoggerEvents_Event
+    {
+    }
+    
+    /// <summary>
     /// SLLoggerClass
     /// </summary>
     [ClassInterface(ClassInterfaceType.None)]
@@ -307,5 +328,7 @@ namespace SLLogger
         [DispId(12)]
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         public virtual extern void StartLogging();
+        
+        public virtual extern event _DSLLoggerEvents_OnNotifyEventHandler OnNotify;
     }
 }
