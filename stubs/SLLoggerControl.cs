@@ -28,7 +28,7 @@ namespace Stubs
         readonly Dictionary<int, _DSLLoggerEvents> sinks = new Dictionary<int, _DSLLoggerEvents>();
         readonly IntPtr control;
         readonly IntPtr connectionPoint;
-        // One count for both objects, which live as long as the stand-in.
+        // One count for both objects, which are never freed.
         int references;
         int lastCookie;
 
