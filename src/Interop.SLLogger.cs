@@ -69,7 +69,7 @@ namespace SLLogger
             // interop a failing HRESULT comes back as an exception, leaving m_ConnectionPoint
             // null.
             this.m_ConnectionPointContainer.FindConnectionPoint(ref tmp_guid, out tempConnectionPoint);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(tempConnectionPoint));
+            this.m_ConnectionPoint = tempConnectionPoint;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
