@@ -48,23 +48,7 @@ namespace SLLogger
         private void Init()
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tempConnectionPoint = null;
-            System.Guid tmp_guid = new System.Guid(new byte[] {
-                0x12,
-                0x99,
-                0x1e,
-                0x2c,
-                0x92,
-                0xbe,
-                0x9a,
-                0x44,
-                0x97,
-                0xf3,
-                0x2b,
-                0xcd,
-                0xec,
-                0xd9,
-                0x54,
-                0xbf});
+            System.Guid tmp_guid = typeof(_DSLLoggerEvents).GUID;
             // FindConnectionPoint takes the interface id of the outgoing interface; through
             // interop a failing HRESULT comes back as an exception, leaving m_ConnectionPoint
             // null.
