@@ -60,8 +60,8 @@ namespace SLLogger
         /// <summary>
         /// This will add a delegate to the invocation list. If there is no connection point yet, we will init it; then a new sink is created and Advised.
         /// </summary>
-        /// <param name="im_sMsg"></param>
-        public void add_OnNotify(_DSLLoggerEvents_OnNotifyEventHandler im_sMsg)
+        /// <param name="handler"></param>
+        public void add_OnNotify(_DSLLoggerEvents_OnNotifyEventHandler handler)
         {
             // Add and remove lock on this instance so that Init, Advise and edits to the sink list
             // do not interleave between threads.
@@ -80,7 +80,7 @@ namespace SLLogger
                 m_ConnectionPoint.Advise(tempSinkHelper, out tempCookie);
                 // The cookie is kept so that remove_OnNotify can Unadvise this exact sink.
                 tempSinkHelper.m_dwCookie = tempCookie;
-                tempSinkHelper.m_OnNotifyDelegate = im_sMsg;
+                tempSinkHelper.m_OnNotifyDelegate = handler;
                 this.m_aEventSinkHelpers.Add(tempSinkHelper);
             }
             finally
@@ -92,8 +92,8 @@ namespace SLLogger
         /// <summary>
         /// This will remove a delegate from the invocation list
         /// </summary>
-        /// <param name="im_sMsg"></param>
-        public void remove_OnNotify(_DSLLoggerEvents_OnNotifyEventHandler im_sMsg)
+        /// <param name="handler"></param>
+        public void remove_OnNotify(_DSLLoggerEvents_OnNotifyEventHandler handler)
         {
             System.Threading.Monitor.Enter(this);
             try
@@ -107,7 +107,7 @@ namespace SLLogger
                     {
                         _DSLLoggerEvents_SinkHelper tempSinkHelper = ((_DSLLoggerEvents_SinkHelper)(this.m_aEventSinkHelpers[tempIndex]));
                         if (((tempSinkHelper.m_OnNotifyDelegate != null) 
-                                    && tempSinkHelper.m_OnNotifyDelegate.Equals(im_sMsg)))
+                                    && tempSinkHelper.m_OnNotifyDelegate.Equals(handler)))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(tempIndex);
                             m_ConnectionPoint.Unadvise(tempSinkHelper.m_dwCookie);
