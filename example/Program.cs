@@ -14,8 +14,7 @@ class Program
         SLLoggerControl control = new SLLoggerControl();
         SLLogger.SLLogger logger = control.Create();
         _DSLLoggerEvents_Event events = SLLoggerControl.Events(logger);
-        _DSLLoggerEvents_OnNotifyEventHandler print = message => Console.WriteLine("OnNotify: " + message);
-        events.OnNotify += print;
+        events.OnNotify += message => Console.WriteLine("OnNotify: " + message);
 
         logger.StartLogging();
         logger.ChangeSeverity(2);
@@ -33,7 +32,6 @@ class Program
         {
             control.Send(message);
         }
-        events.OnNotify -= print;
         ((IDisposable)events).Dispose();
         return 0;
     }
